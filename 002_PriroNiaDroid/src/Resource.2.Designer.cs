@@ -1,0 +1,22 @@
+#pragma warning disable 1591
+
+namespace PriroNia.Droid {
+	
+	
+	/// <summary>
+	///  This appears in every Xamarin.Android project. It contains all the references to resources in your project.
+	/// </summary>
+	public partial class Resource {
+		
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591
