@@ -26,6 +26,7 @@ namespace PriroNia
 
         public App()
         {
+            InitializeComponent();
             ProjectStart();
         }
 

@@ -21,6 +21,7 @@ namespace PriroNia
 
         public MainPage(string NewUrl, string PlayerId)
         {
+            InitializeComponent();
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetLargeTitleDisplay(LargeTitleDisplayMode.Always);
 
