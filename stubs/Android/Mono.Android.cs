@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Android.App;
 using OneSignalSDK.DotNet;
 using Xamarin.Forms.Platform.Android;
 
@@ -50,7 +51,7 @@ namespace Android
     {
         public static void Main()
         {
-            App.Activity.Launch();
+            Activity.Launch();
             for (string line; (line = Console.ReadLine()) != null;)
                 Deliver(line);
         }
@@ -68,7 +69,7 @@ namespace Android
                 else if (words.Length == 2 && words[0] == "notification")
                 {
                     OneSignal.Notifications.Open(new Dictionary<string, object> { ["param"] = words[1] });
-                    App.Activity.Launch();
+                    Activity.Launch();
                 }
                 else
                     Console.WriteLine("events: tap URL | back | notification URL");

@@ -33,12 +33,11 @@ namespace PriroNia.Tests
         static void Tap(string url) => Android.Device.Deliver("tap " + url);
 
         /// <summary>Launches the app and waits until App's rebuilt MainPage has loaded.</summary>
-        static Page Start()
+        static void Start()
         {
             Activity.Launch();
             Page first = FormsAppCompatActivity.Page;
             Assert.True(SpinWait.SpinUntil(() => FormsAppCompatActivity.Page != first && Portal.IsVisible, 5000));
-            return first;
         }
 
         [Fact]
