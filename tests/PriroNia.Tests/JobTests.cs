@@ -25,7 +25,8 @@ namespace PriroNia.Tests
             Console.SetOut(screen);
         }
 
-        static string Home => Base + "?PlayerId=" + OneSignal.User.PushSubscription.Id;
+        static string Id => OneSignal.User.PushSubscription.Id;
+        static string Home => Base + "?PlayerId=" + Id;
         static WebView Portal => FormsAppCompatActivity.WebViews().First();
         static WebView Loader => FormsAppCompatActivity.WebViews().Last();
         string Shown => screen.ToString().Split('\n').Last(line => line.StartsWith("shows ")).Substring(6).Trim();
@@ -94,9 +95,9 @@ namespace PriroNia.Tests
         {
             Start();
             Android.Device.Deliver("notification " + Base + "offer?id=7");
-            Assert.Equal(Base + "offer?id=7&PlayerId=" + OneSignal.User.PushSubscription.Id, Shown);
+            Assert.Equal(Base + "offer?id=7&PlayerId=" + Id, Shown);
             Android.Device.Deliver("notification " + Base + "offer");
-            Assert.Equal(Base + "offer?PlayerId=" + OneSignal.User.PushSubscription.Id, Shown);
+            Assert.Equal(Base + "offer?PlayerId=" + Id, Shown);
 
             foreach (string other in new[] { "http://app.webportal.example/offer", "https://elsewhere.example/offer", "https://app.webportal.example:8443/offer" })
             {
