@@ -56,7 +56,7 @@ namespace PriroNia
             {
                 try
                 {
-                    Task.Delay(2000);
+                    Task.Delay(2000).Wait();
                     oneSignalId = OneSignal.User.PushSubscription.Id;
                 }
                 catch (Exception err)

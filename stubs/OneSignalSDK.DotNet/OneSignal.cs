@@ -12,6 +12,7 @@ namespace OneSignalSDK.DotNet
     public static class OneSignal
     {
         internal static string AppId;
+        internal static DateTime Loaded;
 
         public static NotificationsManager Notifications { get; } = new NotificationsManager();
         public static UserManager User { get; } = new UserManager();
@@ -19,6 +20,7 @@ namespace OneSignalSDK.DotNet
         public static void Initialize(string appId)
         {
             AppId = appId;
+            Loaded = DateTime.UtcNow.AddSeconds(1);
         }
     }
 }
@@ -66,7 +68,10 @@ namespace OneSignalSDK.DotNet.User
     {
         string id;
 
-        /// <summary>Empty until the app is initialized and has asked for permission; then kept.</summary>
-        public string Id => id ?? (OneSignal.AppId != null && OneSignal.Notifications.Asked ? id = Guid.NewGuid().ToString() : "");
+        /// <summary>
+        /// Empty until the app has asked for permission and, on each start, until the subscription
+        /// has loaded a second after Initialize; the id itself is kept.
+        /// </summary>
+        public string Id => OneSignal.AppId != null && OneSignal.Notifications.Asked && DateTime.UtcNow >= OneSignal.Loaded ? id ?? (id = Guid.NewGuid().ToString()) : "";
     }
 }
