@@ -94,11 +94,9 @@ namespace PriroNia
         /// </summary>
         void NotificationOpenedResult(object sender, NotificationClickedEventArgs e)
         {
-            Notification notification = e.Notification;
-
             try
             {
-                IDictionary<string, object> additionalData = notification.AdditionalData;
+                IDictionary<string, object> additionalData = e.Notification.AdditionalData;
 
                 if (additionalData != null)
                 {
@@ -112,8 +110,6 @@ namespace PriroNia
             {
                 throw;
             }
-
-            url = url?.ToString();
         }
 
         /// <summary>

@@ -65,8 +65,7 @@ namespace PriroNia
             // last full portal page and this navigation is cancelled.
             if(e.Url.ToLower().Contains("target=blank"))
             {
-                Uri uri = new Uri(e.Url);
-                Device.OpenUri(uri);
+                Device.OpenUri(new Uri(e.Url));
 
                 browser.Source = sonUrl;
 
