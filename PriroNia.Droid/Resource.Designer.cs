@@ -3,6 +3,9 @@
 namespace PriroNia.Droid {
     
     
+    /// <summary>
+    ///  This appears in every Xamarin.Android project. It contains all the references to resources in your project.
+    /// </summary>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.0.0.73")]
     public partial class Resource {
         
